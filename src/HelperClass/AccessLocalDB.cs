@@ -1,0 +1,13 @@
+namespace TelbeTia.HelperClass
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    public class AccessLocalDB
+    {
+        public AccessLocalDB()
+        {
+
+        }
+    }
+}
