@@ -681,7 +681,7 @@ namespace TelbeTia
                             cmd.Parameters.Add(new SQLiteParameter("@FACTORED", creditorinvoice.Factored));
                             cmd.Parameters.Add(new SQLiteParameter("@REMARKS", creditorinvoice.Remarks));
                             cmd.Parameters.Add(new SQLiteParameter("@PARTSCHECK_PRTRTN_NO", creditorinvoice.PartsCheckInvoiceNo));
-                            cmd.Parameters.Add(new SQLiteParameter("@VendorName", creditorinvoice.VendorName));
+                            cmd.Parameters.Add(new SQLiteParameter("@VENDORNAME", creditorinvoice.VendorName));
                             cmd.Parameters.Add(new SQLiteParameter("@DELETED", creditorinvoice.Deleted));
 
                             cmd.CommandText = @"insert into Creditor (ID,VENDOR_ID,INVNO,INVDATE,PONO,ACCOUNT,GST_PAID,ABN,CAPITAL,BAS,DUE,GST_FREE,AMOUNT,GST_AMT,TOTALAMT,FACTORED,REMARKS,PARTSCHECK_PRTRTN_NO,VENDORNAME,DELETED)
@@ -1355,9 +1355,9 @@ namespace TelbeTia
                             if (oldaccmatch != null)
                             {
                                 cmd.Parameters.Add(new SQLiteParameter("@OldAccount", oldaccmatch.OldAccount));
-                                cmd.Parameters.Add(new SQLiteParameter("@OldNAME", oldaccmatch.OldName));
+                                cmd.Parameters.Add(new SQLiteParameter("@OldName", oldaccmatch.OldName));
                                 cmd.Parameters.Add(new SQLiteParameter("@NewAccount", gLAccount.NewAccount));
-                                cmd.Parameters.Add(new SQLiteParameter("@NewNAME", gLAccount.NewName));
+                                cmd.Parameters.Add(new SQLiteParameter("@NewName", gLAccount.NewName));
 
                                 cmd.CommandText = @"insert into AccMapping (NewAccount,NewName,OldAccount,OldName)
                                 values (@NewAccount,@NewName,@OldAccount,@OldName)";
@@ -1365,7 +1365,7 @@ namespace TelbeTia
                             else
                             {
                                 cmd.Parameters.Add(new SQLiteParameter("@NewAccount", gLAccount.NewAccount));
-                                cmd.Parameters.Add(new SQLiteParameter("@NewNAME", gLAccount.NewName));
+                                cmd.Parameters.Add(new SQLiteParameter("@NewName", gLAccount.NewName));
 
                                 // With no name match, OldAccount and OldName stay NULL.
                                 // GetAccMapping turns them into empty strings.
