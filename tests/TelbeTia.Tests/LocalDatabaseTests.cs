@@ -7,9 +7,28 @@ using Xunit;
 
 namespace TelbeTia.Tests
 {
-    /// <summary>Add Tables, on a Panel32 database that has no fqID columns yet.</summary>
+    /// <summary>Add Tables, on a Panel32 database that has no fqID columns yet, and the login.</summary>
     public class AddTablesTests : IClassFixture<Panel32StandIn>
     {
+        [Fact]
+        public void WrongSaPasswordInTheRegistryFailsTheConnection()
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Panel32\frmSplash", true))
+            {
+                object password = key.GetValue("SAPwd");
+                key.SetValue("SAPwd", "wrong");
+                try
+                {
+                    var error = Assert.Throws<SqlException>(() => new LocalDBConnection());
+                    Assert.Equal(18456, error.Number);
+                }
+                finally
+                {
+                    key.SetValue("SAPwd", password);
+                }
+            }
+        }
+
         [Fact]
         public void AddTablesAddsFqIdToGltran2()
         {
