@@ -24,8 +24,10 @@ namespace TelbeTia.Tests
             });
             var listening = new ManualResetEventSlim();
             _process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
+            _process.EnableRaisingEvents = true;
+            _process.Exited += (s, e) => listening.Set();
             _process.BeginOutputReadLine();
-            if (!listening.Wait(TimeSpan.FromSeconds(60)))
+            if (!listening.Wait(TimeSpan.FromSeconds(60)) || _process.HasExited)
             {
                 Dispose();
                 throw new InvalidOperationException(name + " did not start: " + exe);
