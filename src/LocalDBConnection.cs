@@ -35,39 +35,41 @@ namespace TelbeTia
             flogger.RecordMessage("Getting log", Log.MessageType.Information);
 
             // The default constructor reads only the Wow6432Node view of the frmSplash key.
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Panel32\frmSplash");
-            object objUseMaster = key.GetValue("TabletUseMaster");
-            // When TabletUseMaster is absent or equals "0", the plain ServerName, InstanceName,
-            // DatabaseName and SAPwd values are used; any other value selects the TabletMaster*
-            // values.
-            if (objUseMaster != null)
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Panel32\frmSplash"))
             {
-                if (objUseMaster.ToString() == "0")
+                object objUseMaster = key.GetValue("TabletUseMaster");
+                // When TabletUseMaster is absent or equals "0", the plain ServerName, InstanceName,
+                // DatabaseName and SAPwd values are used; any other value selects the TabletMaster*
+                // values.
+                if (objUseMaster != null)
                 {
-                    // Each value is converted with ToString, so every value read in the chosen
-                    // branch has to be present under the key.
+                    if (objUseMaster.ToString() == "0")
+                    {
+                        // Each value is converted with ToString, so every value read in the chosen
+                        // branch has to be present under the key.
+                        m_gsServerName = key.GetValue("ServerName").ToString();
+                        m_gsInstanceName = key.GetValue("InstanceName").ToString();
+                        m_gsDatabaseName = key.GetValue("DatabaseName").ToString();
+                        m_gsSAPwd = key.GetValue("SAPwd").ToString();
+                        m_gsSerial = "";
+                    }
+                    else
+                    {
+                        m_gsServerName = key.GetValue("TabletMasterServerName").ToString();
+                        m_gsInstanceName = key.GetValue("TabletMasterInstanceName").ToString();
+                        m_gsDatabaseName = key.GetValue("TabletMasterDatabaseName").ToString();
+                        m_gsSAPwd = key.GetValue("TabletMasterSAPwd").ToString();
+                        m_gsSerial = "";
+                    }
+                }
+                else
+                {
                     m_gsServerName = key.GetValue("ServerName").ToString();
                     m_gsInstanceName = key.GetValue("InstanceName").ToString();
                     m_gsDatabaseName = key.GetValue("DatabaseName").ToString();
                     m_gsSAPwd = key.GetValue("SAPwd").ToString();
                     m_gsSerial = "";
                 }
-                else
-                {
-                    m_gsServerName = key.GetValue("TabletMasterServerName").ToString();
-                    m_gsInstanceName = key.GetValue("TabletMasterInstanceName").ToString();
-                    m_gsDatabaseName = key.GetValue("TabletMasterDatabaseName").ToString();
-                    m_gsSAPwd = key.GetValue("TabletMasterSAPwd").ToString();
-                    m_gsSerial = "";
-                }
-            }
-            else
-            {
-                m_gsServerName = key.GetValue("ServerName").ToString();
-                m_gsInstanceName = key.GetValue("InstanceName").ToString();
-                m_gsDatabaseName = key.GetValue("DatabaseName").ToString();
-                m_gsSAPwd = key.GetValue("SAPwd").ToString();
-                m_gsSerial = "";
             }
 
             // The data source is formed as server\instance, so ServerName "PC1" and InstanceName
@@ -83,13 +85,21 @@ namespace TelbeTia
             // shared SqlConnection.
             _SQLConnectionString = "Data Source=" + ServerName + @"\" + InstanceName + ";Database=" + DatabaseName + ";User ID=sa;Password=" + SAPwd + ";MultipleActiveResultSets = True;";
             _PanelSQLConnection = new System.Data.SqlClient.SqlConnection(_SQLConnectionString);
-            _PanelSQLConnection.Open();
+            try
+            {
+                _PanelSQLConnection.Open();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>
         /// Same as the default constructor, but reads the key from the registry path without
         /// Wow6432Node. When ConnectionKey is given, it is added as a subkey under frmSplash.
-        /// CreateSubKey opens the key, or creates it when it does not exist yet.
+        /// The key is opened read-only and is never created.
         /// </summary>
         public LocalDBConnection(string ConnectionKey)
         {
@@ -98,14 +108,33 @@ namespace TelbeTia
             flogger.FileName = "Welnetec.Database.log";
             Microsoft.Win32.RegistryKey key = null;
             if (ConnectionKey != null)
-                key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Panel32\frmSplash\" + ConnectionKey);
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Panel32\frmSplash\" + ConnectionKey);
             else
-                key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Panel32\frmSplash");
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Panel32\frmSplash");
 
-            object objUseMaster = key.GetValue("TabletUseMaster");
-            if (objUseMaster != null)
+            using (key)
             {
-                if (objUseMaster.ToString() == "0")
+                object objUseMaster = key.GetValue("TabletUseMaster");
+                if (objUseMaster != null)
+                {
+                    if (objUseMaster.ToString() == "0")
+                    {
+                        m_gsServerName = key.GetValue("ServerName").ToString();
+                        m_gsInstanceName = key.GetValue("InstanceName").ToString();
+                        m_gsDatabaseName = key.GetValue("DatabaseName").ToString();
+                        m_gsSAPwd = key.GetValue("SAPwd").ToString();
+                        m_gsSerial = "";
+                    }
+                    else
+                    {
+                        m_gsServerName = key.GetValue("TabletMasterServerName").ToString();
+                        m_gsInstanceName = key.GetValue("TabletMasterInstanceName").ToString();
+                        m_gsDatabaseName = key.GetValue("TabletMasterDatabaseName").ToString();
+                        m_gsSAPwd = key.GetValue("TabletMasterSAPwd").ToString();
+                        m_gsSerial = "";
+                    }
+                }
+                else
                 {
                     m_gsServerName = key.GetValue("ServerName").ToString();
                     m_gsInstanceName = key.GetValue("InstanceName").ToString();
@@ -113,24 +142,7 @@ namespace TelbeTia
                     m_gsSAPwd = key.GetValue("SAPwd").ToString();
                     m_gsSerial = "";
                 }
-                else
-                {
-                    m_gsServerName = key.GetValue("TabletMasterServerName").ToString();
-                    m_gsInstanceName = key.GetValue("TabletMasterInstanceName").ToString();
-                    m_gsDatabaseName = key.GetValue("TabletMasterDatabaseName").ToString();
-                    m_gsSAPwd = key.GetValue("TabletMasterSAPwd").ToString();
-                    m_gsSerial = "";
-                }
             }
-            else
-            {
-                m_gsServerName = key.GetValue("ServerName").ToString();
-                m_gsInstanceName = key.GetValue("InstanceName").ToString();
-                m_gsDatabaseName = key.GetValue("DatabaseName").ToString();
-                m_gsSAPwd = key.GetValue("SAPwd").ToString();
-                m_gsSerial = "";
-            }
-
 
             _OleDBConnectionString = "Provider = sqloledb;Data Source=" + ServerName + @"\" + InstanceName + ";Database=" + DatabaseName + ";User ID=sa;Password=" + SAPwd + ";";
             _PanelOleDbConnection = new System.Data.OleDb.OleDbConnection(_OleDBConnectionString);
@@ -138,7 +150,15 @@ namespace TelbeTia
 
             _SQLConnectionString = "Data Source=" + ServerName + @"\" + InstanceName + ";Database=" + DatabaseName + ";User ID=sa;Password=" + SAPwd + ";MultipleActiveResultSets = True;";
             _PanelSQLConnection = new System.Data.SqlClient.SqlConnection(_SQLConnectionString);
-            _PanelSQLConnection.Open();
+            try
+            {
+                _PanelSQLConnection.Open();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         #region IDisposable Members

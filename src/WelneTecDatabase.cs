@@ -105,13 +105,14 @@ namespace TelbeTia
                             }
                             // All rows of a batch commit together. An exception before this point
                             // leaves the transaction uncommitted, and disposing it rolls the whole
-                            // batch back.
+                            // batch back; it is passed on, so no log is saved for a failed batch.
                             transaction.Commit();
                         }
                     }
                 }
                 catch (Exception ex)
                 {
+                    throw;
                 }
             }
             _fqLiteDB.SaveExportLog(exportlogs);
@@ -235,9 +236,9 @@ namespace TelbeTia
                             command.Parameters.Add(new SqlParameter("@AMOUNT", invoice.TotalExGST));
                             command.Parameters.Add(new SqlParameter("@GST_AMT", invoice.GST));
                             command.Parameters.Add(new SqlParameter("@TOTALAMT", invoice.TotalIncGST));
-                            // PANEL holds the sum of the repair and R&R totals. RR and RA below
-                            // also carry the two parts separately.
-                            command.Parameters.Add(new SqlParameter("@PANEL", invoice.RepairTotal + invoice.RRTotal));
+                            // PANEL holds the sum of the repair and R&R totals, an absent one
+                            // counting as 0. RR and RA below also carry the two parts separately.
+                            command.Parameters.Add(new SqlParameter("@PANEL", (invoice.RepairTotal ?? 0) + (invoice.RRTotal ?? 0)));
                             command.Parameters.Add(new SqlParameter("@PAINT", invoice.PaintTotal));
                             command.Parameters.Add(new SqlParameter("@PARTS", invoice.PartsTotal));
                             command.Parameters.Add(new SqlParameter("@MISC", invoice.MiscTotal == null ? (object)DBNull.Value : invoice.MiscTotal));
@@ -284,9 +285,10 @@ namespace TelbeTia
                             }
                             else
                             {
-                                // This is reached only when no insurer matched. An unknown
-                                // customer name is stored as ID 0.
-                                var customer = panelCustomers.FirstOrDefault(vd => vd.FullName.ToLower() == (invoice.Customer.ToLower()));
+                                // This is reached only when no insurer matched. The name is cut to
+                                // 35 characters, as insertCustomer stores it. An unknown customer
+                                // name is stored as ID 0.
+                                var customer = panelCustomers.FirstOrDefault(vd => vd.FullName.ToLower() == (invoice.Customer.Substring(0, invoice.Customer.Length <= 35 ? invoice.Customer.Length : 35).ToLower()));
                                 if (customer != null)
                                 {
                                     command.Parameters.Add(new SqlParameter("@CUST_ID", (object)customer.LG_CustomerID));
@@ -667,6 +669,7 @@ namespace TelbeTia
                         {
                             command.Parameters.Add(new SqlParameter("@fqID", creditorInvoiceItem.CreditorInvoiceItemID.ToString()));
                             var fqCreditorInvoiceNo = "FQ" + creditorInvoiceItem.InvoiceNo;
+                            fqCreditorInvoiceNo = fqCreditorInvoiceNo.ToString().Substring(0, fqCreditorInvoiceNo.Length <= 12 ? fqCreditorInvoiceNo.Length : 12);
                             command.Parameters.Add(new SqlParameter("@INVNO", fqCreditorInvoiceNo.ToString().Substring(0, fqCreditorInvoiceNo.Length <= 12 ? fqCreditorInvoiceNo.Length : 12)));
                             // DESCRIPT is cut to 40 characters. A null ItemDesc throws.
                             command.Parameters.Add(new SqlParameter("@DESCRIPT", creditorInvoiceItem.ItemDesc.ToString().Substring(0, creditorInvoiceItem.ItemDesc.Length <= 40 ? creditorInvoiceItem.ItemDesc.Length : 40)));
@@ -681,9 +684,9 @@ namespace TelbeTia
                             else
                                 command.Parameters.Add(new SqlParameter("@ACCOUNT", am.OldAccount ?? ""));
 
-                            // This lookup compares the uncut "FQ" number against stored creditor
-                            // numbers, which are at most 12 characters. A longer number never
-                            // matches, and the row falls back to CREDITOR_ID 1.
+                            // This lookup uses the "FQ" number cut to 12 characters, the same form
+                            // that insertCreditor stores. An unmatched number falls back to
+                            // CREDITOR_ID 1.
                             var creditorinvoice_listview = panelCreditorInvoices.FirstOrDefault(ci => ci.InvoiceNo == fqCreditorInvoiceNo);
                             if (creditorinvoice_listview != null)
                             {
@@ -884,7 +887,7 @@ namespace TelbeTia
                             // Vendors are matched by name ignoring case and are only ever
                             // inserted. An existing name is left unchanged, and a deleted vendor
                             // is skipped without a log entry.
-                            var vendor_existed = panelVendors.FirstOrDefault(v => v.Name.ToLower() == (vendor.Name.ToLower()));
+                            var vendor_existed = panelVendors.FirstOrDefault(v => v.Name?.ToLower() == (vendor.Name?.ToLower()));
                             if (vendor_existed == null)
                             {
                                 if (!vendor.Deleted == true)
@@ -939,9 +942,9 @@ namespace TelbeTia
                             else
                                 command.Parameters.Add(new SqlParameter("@ACCOUNT", am.OldAccount ?? ""));
 
-                            // Customers are matched by full name ignoring case and are
-                            // insert-only, like vendors.
-                            var customer_existed = panelCustomers.FirstOrDefault(c => c.FullName.ToLower() == (customer.FullName.ToLower()));
+                            // Customers are matched by full name, cut to 35 characters as it is
+                            // stored, ignoring case, and are insert-only, like vendors.
+                            var customer_existed = panelCustomers.FirstOrDefault(c => c.FullName.ToLower() == (customer.FullName.Substring(0, customer.FullName.Length <= 35 ? customer.FullName.Length : 35).ToLower()));
                             if (customer_existed == null)
                             {
                                 if (!customer.Deleted == true)
@@ -1544,7 +1547,7 @@ namespace TelbeTia
             return oldFQAccounts;
         }
         /// <summary>
-        /// With no payment rows, MAX returns NULL and the int cast throws.
+        /// With no payment rows, MAX returns NULL and the result is 0.
         /// </summary>
         public int GetMaxInvPmtNo()
         {
@@ -1557,7 +1560,8 @@ namespace TelbeTia
                     {
                         command.Transaction = transaction;
                         command.CommandText = "select max(receipt_id) from debtorpayment";
-                        maxid = (int)command.ExecuteScalar();
+                        object max = command.ExecuteScalar();
+                        maxid = max == DBNull.Value ? 0 : (int)max;
                         command.Parameters.Clear();
                         transaction.Commit();
                     }
@@ -1617,18 +1621,20 @@ namespace TelbeTia
         {
             // Every added column is varchar(40).
             string cmdStr = ("ALTER TABLE " + tableName + " ADD " + columnName + " varchar(40)");
-            LocalDBConnection localDb = new LocalDBConnection();
-            SqlCommand cmd = new SqlCommand(cmdStr, localDb.PanelSQLConnection);
-            var count = 0;
-            try
+            using (LocalDBConnection localDb = new LocalDBConnection())
+            using (SqlCommand cmd = new SqlCommand(cmdStr, localDb.PanelSQLConnection))
             {
-                count = cmd.ExecuteNonQuery();
-            }
-            catch
-            {
-            }
-            finally
-            {
+                var count = 0;
+                try
+                {
+                    count = cmd.ExecuteNonQuery();
+                }
+                catch
+                {
+                }
+                finally
+                {
+                }
             }
         }
         #endregion

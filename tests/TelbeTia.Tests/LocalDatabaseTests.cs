@@ -30,6 +30,14 @@ namespace TelbeTia.Tests
         }
 
         [Fact]
+        public void KeyedConnectionToAMissingKeyCreatesNoKey()
+        {
+            Assert.ThrowsAny<Exception>(() => new LocalDBConnection("NoSuchConnection"));
+
+            Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Panel32\frmSplash\NoSuchConnection"));
+        }
+
+        [Fact]
         public void AddTablesAddsFqIdToGltran2()
         {
             var localDatabase = new WelneTecDatabase();
@@ -105,6 +113,13 @@ namespace TelbeTia.Tests
             Assert.Empty(Panel32StandIn.Rows("select * from GLTRAN2 where fqID=@fqID", new SqlParameter("@fqID", unmapped.GLDetailID.ToString())));
             Assert.Empty(_fqDatabase.GetExportLog(true));
             Assert.Equal(new[] { mapped.GLDetailID, unmapped.GLDetailID, neverImported.GLDetailID }, _fqDatabase.GetExportLog(false));
+
+            // A batch that SQL Server refuses (a date before 1753) fails, and nothing is logged as exported.
+            _fqDatabase.ClearAllTables();
+            GLDetail tooOld = NewGLDetail("4-1000");
+            tooOld.TransactionDate = new DateTime(1700, 1, 1);
+            Assert.ThrowsAny<Exception>(() => _localDatabase.insertGltran2(new List<GLDetail> { NewGLDetail("4-1000"), tooOld }));
+            Assert.Empty(_fqDatabase.GetExportLog(true));
         }
 
         private static GLDetail NewGLDetail(string account)
@@ -120,18 +135,24 @@ namespace TelbeTia.Tests
         public void InvoicesGetTheirNumberTypeAndInsurerOrCustomer()
         {
             _localDatabase.insertInsurer(new List<Insurer> { new Insurer { InsurerID = Guid.NewGuid(), Name = "NRMA" } });
-            _localDatabase.insertCustomer(new List<Customer> { new Customer { CustomerID = Guid.NewGuid(), FullName = "John Smith" } });
+            const string longName = "Northern Suburbs Smash Repairs Pty Ltd";
+            _localDatabase.insertCustomer(new List<Customer> { new Customer { CustomerID = Guid.NewGuid(), FullName = "John Smith" }, new Customer { CustomerID = Guid.NewGuid(), FullName = longName } });
+            _localDatabase.insertCustomer(new List<Customer> { new Customer { CustomerID = Guid.NewGuid(), FullName = longName } });
             int insurerId = (int)Panel32StandIn.Rows("select Insurer_ID from Insurer where NAME='NRMA'").Single()[0];
             int customerId = (int)Panel32StandIn.Rows("select CUST_ID from Customer where NAME='John Smith'").Single()[0];
+            int longNamedId = (int)Panel32StandIn.Rows("select CUST_ID from Customer where NAME like 'Northern%'").Single()[0];
             var insured = NewInvoice(1234, 2, "B", "nrma", "John Smith");
             var private_ = NewInvoice(123456789, 5, "C", "", "JOHN SMITH");
             var stranger = NewInvoice(7, 1, "", "", "Nobody");
+            var longNamed = NewInvoice(8, 1, "", "", longName);
+            stranger.RRTotal = null;
 
-            _localDatabase.insertDebtor(new List<Invoice> { insured, private_, stranger });
+            _localDatabase.insertDebtor(new List<Invoice> { insured, private_, stranger, longNamed });
 
             Assert.Equal(new object[] { "FQ1234/2B", "2", insurerId, 0 }, Panel32StandIn.Rows("select INVNO, INVTYPE, INSURER_ID, CUST_ID from Debtor where fqID=@fqID", new SqlParameter("@fqID", insured.InvoiceID.ToString())).Single());
             Assert.Equal(new object[] { "FQ123456789/", "Q", 0, customerId }, Panel32StandIn.Rows("select INVNO, INVTYPE, INSURER_ID, CUST_ID from Debtor where fqID=@fqID", new SqlParameter("@fqID", private_.InvoiceID.ToString())).Single());
-            Assert.Equal(new object[] { 0, 0 }, Panel32StandIn.Rows("select INSURER_ID, CUST_ID from Debtor where fqID=@fqID", new SqlParameter("@fqID", stranger.InvoiceID.ToString())).Single());
+            Assert.Equal(new object[] { 0, 0, 60m }, Panel32StandIn.Rows("select INSURER_ID, CUST_ID, PANEL from Debtor where fqID=@fqID", new SqlParameter("@fqID", stranger.InvoiceID.ToString())).Single());
+            Assert.Equal(longNamedId, Local("select CUST_ID from Debtor where fqID=@fqID", longNamed.InvoiceID));
         }
 
         private static Invoice NewInvoice(int number, int type, string suffix, string insurer, string customer)
@@ -158,6 +179,23 @@ namespace TelbeTia.Tests
             Assert.Equal("FQ555", Local("select INVNO from Creditor where fqID=@fqID", first.CreditorInvoiceID));
             Assert.Equal("FQ555-A", Local("select INVNO from Creditor where fqID=@fqID", second.CreditorInvoiceID));
             Assert.Equal("FQ555-B", Local("select INVNO from Creditor where fqID=@fqID", third.CreditorInvoiceID));
+
+            // A supplier number longer than 10 characters is stored cut to 12 with "FQ"; its lines still find it.
+            var longNumber = new CreditorInvoice { CreditorInvoiceID = Guid.NewGuid(), InvoiceNo = "INV-0012345", InvoiceDate = new DateTime(2026, 3, 3), VendorName = "Parts Co" };
+            var item = new CreditorInvoiceItem { CreditorInvoiceItemID = Guid.NewGuid(), InvoiceNo = "INV-0012345", ItemDesc = "Bumper", AmountExGST = 100m, GST = 10m, AmountIncGST = 110m, VendorName = "Parts Co" };
+            _localDatabase.insertCreditor(new List<CreditorInvoice> { longNumber });
+            _localDatabase.insertCreditor2(new List<CreditorInvoiceItem> { item });
+            Assert.Equal(Local("select CREDITOR_ID from Creditor where fqID=@fqID", longNumber.CreditorInvoiceID), Local("select CREDITOR_ID from Creditor2 where fqID=@fqID", item.CreditorInvoiceItemID));
+        }
+
+        [Fact]
+        public void PaymentNumbersStartFromNoPayments()
+        {
+            Panel32StandIn.Execute("delete from DebtorPayment");
+            Assert.Equal(0, _localDatabase.GetMaxInvPmtNo());
+
+            Panel32StandIn.Execute("insert into DebtorPayment (RECEIPT_ID, INVNO) values (7, 'FQ1')");
+            Assert.Equal(7, _localDatabase.GetMaxInvPmtNo());
         }
 
         [Fact]
