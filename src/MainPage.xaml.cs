@@ -190,13 +190,13 @@ namespace TelbeTia
 
                         _fqDatabase.ClearAllTables();
                         AppendLog("Download completed.");
+                        Dispatcher.BeginInvoke(DispatcherPriority.Send,
+                                                new PopupNotificationDelegate(ShowPopUpNotification), "Download completed", BalloonIcon.Info);
                     
                 }
 
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                        new SetWindowControlStatusDelegate(SetFormControlStatus), true);
-                Dispatcher.BeginInvoke(DispatcherPriority.Send,
-                                        new PopupNotificationDelegate(ShowPopUpNotification), "Download completed", BalloonIcon.Info);
 
             }
             catch (FaultException fex)
@@ -700,13 +700,13 @@ namespace TelbeTia
                     {
                         AppendLog("There're no new data for GLAccount!");
                     }
+                    Dispatcher.BeginInvoke(DispatcherPriority.Send,
+                                            new PopupNotificationDelegate(ShowPopUpNotification), "Download completed", BalloonIcon.Info);
 
                 }
 
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                        new SetWindowControlStatusDelegate(SetFormControlStatus), true);
-                Dispatcher.BeginInvoke(DispatcherPriority.Send,
-                                        new PopupNotificationDelegate(ShowPopUpNotification), "Download completed", BalloonIcon.Info);
 
             }
             catch (FaultException fex)
@@ -745,7 +745,7 @@ namespace TelbeTia
                 }
 
                 AppendLog(string.Format("Retrieving Account data from {0}...", serverName));
-                if (_passwordSalt == string.Empty) _passwordSalt = importExportServiceClient.GetPasswordKey(companyLoginId, username);
+                _passwordSalt = importExportServiceClient.GetPasswordKey(companyLoginId, username);
                 SimpleCryptography simpleCryptography = new SimpleCryptography();
                 string encryptedPassword = simpleCryptography.GetSwcSha1(password + _passwordSalt);
                 int loginResult = importExportServiceClient.ValidateLogin(companyLoginId, username, encryptedPassword, Convert.ToDecimal(AssemblyResolver.GetVersion()));
