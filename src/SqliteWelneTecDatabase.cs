@@ -423,7 +423,7 @@ namespace TelbeTia
                                     CustomerID = rdr["CUST_ID"] != DBNull.Value ? Guid.Parse(rdr["CUST_ID"].ToString()) : (Guid?)null,
                                     CustomerName = rdr["CUST_NAME"].ToString(),
                                     BankAccount = rdr["BANK_ACC"].ToString(),
-                                    Factoring = Convert.ToBoolean(rdr["FACTORING"]),
+                                    Factoring = rdr["FACTORING"] != DBNull.Value ? Convert.ToBoolean(rdr["FACTORING"]) : (bool?)null,
                                     AdjustmentInvoiceID = rdr["ADJUST_NO"] != DBNull.Value ? Guid.Parse(rdr["ADJUST_NO"].ToString()) : (Guid?)null,
                                     GSTPaid = rdr["GST_PAID"] != DBNull.Value ? Convert.ToDateTime(rdr["GST_PAID"]) : (DateTime?)null,
                                     GSTAmount = rdr["GST_AMT"] != DBNull.Value ? Convert.ToDecimal(rdr["GST_AMT"]) : (decimal?)null,
@@ -1064,8 +1064,7 @@ namespace TelbeTia
         }
 
         /// <summary>
-        /// Inserts vendors in one transaction. DELETED is written but GetVendor does not read it
-        /// back.
+        /// Inserts vendors in one transaction.
         /// </summary>
         public void SaveVendor(List<Vendor> vendors)
         {
@@ -1131,7 +1130,8 @@ namespace TelbeTia
                                     Street = rdr["Street"].ToString(),
                                     Suburb = rdr["Suburb"].ToString(),
                                     Phone = rdr["Phone"].ToString(),
-                                    Email = rdr["Email"].ToString()
+                                    Email = rdr["Email"].ToString(),
+                                    Deleted = Convert.ToBoolean(rdr["DELETED"])
                                 };
                                 vendors.Add(vendor);
                             }
@@ -1143,7 +1143,7 @@ namespace TelbeTia
         }
 
         /// <summary>
-        /// Inserts customers in one transaction. DELETED is stored but not read back.
+        /// Inserts customers in one transaction.
         /// </summary>
         public void SaveCustomer(List<TelbeTia.ImportExportService.Customer> Customers)
         {
@@ -1200,7 +1200,8 @@ namespace TelbeTia
                                     Street = rdr["Street"].ToString(),
                                     Suburb = rdr["Suburb"].ToString(),
                                     Phone = rdr["Phone"].ToString(),
-                                    Email = rdr["Email"].ToString()
+                                    Email = rdr["Email"].ToString(),
+                                    Deleted = Convert.ToBoolean(rdr["DELETED"])
                                 };
                                 customers.Add(customer);
                             }
@@ -1212,7 +1213,7 @@ namespace TelbeTia
         }
 
         /// <summary>
-        /// Inserts insurers in one transaction. DELETED is stored but not read back.
+        /// Inserts insurers in one transaction.
         /// </summary>
         public void SaveInsurer(List<TelbeTia.ImportExportService.Insurer> insurers)
         {
@@ -1306,7 +1307,8 @@ namespace TelbeTia
                                     Street = rdr["Street"].ToString(),
                                     Suburb = rdr["Suburb"].ToString(),
                                     Phone = rdr["Phone"].ToString(),
-                                    Email = rdr["Email"].ToString()
+                                    Email = rdr["Email"].ToString(),
+                                    Deleted = Convert.ToBoolean(rdr["DELETED"])
                                 };
                                 insurers.Add(insurer);
                             }
@@ -1522,9 +1524,7 @@ namespace TelbeTia
         /// </summary>
         public void AddColumn(string tableName, string columnName)
         {
-            // The connection is never disposed or closed here, so its file handle stays open until
-            // the object is collected.
-            SQLiteConnection conn = new SQLiteConnection(_connectionString);
+            using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             // SQLite gives CHAR(50) text affinity and does not enforce the length of 50.
             using (System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand("ALTER TABLE " + QuoteIdentifier(tableName) + " ADD COLUMN " + QuoteIdentifier(columnName) + " CHAR(50)"))
             {

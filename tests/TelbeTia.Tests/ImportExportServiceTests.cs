@@ -95,15 +95,15 @@ namespace TelbeTia.Tests
                 // Documented: INVNO, PONO and VENDOR_ID are not read back.
                 RoundTrip(client.GetUnExportCreditReturnByCompanyID(company), _fqDatabase.SaveCreditReturn, _fqDatabase.GetCreditReturn, r => r.CreditReturnID,
                     r => { r.CreditorInvoiceID = null; r.PurchaseOrderItemID = null; r.VendorID = null; });
-                // Documented for the three contact kinds: DELETED is stored but not read back; LG_* are not stored.
+                // LG_* are not stored for the three contact kinds.
                 RoundTrip(client.GetUnExportVendorByCompanyID(company), _fqDatabase.SaveVendor, _fqDatabase.GetVendor, r => r.VendorID,
-                    r => { r.Deleted = false; r.LG_VendorID = 0; });
+                    r => { r.LG_VendorID = 0; });
                 // The staging Customer table has no ABN column: SaveCustomer drops ABN (reported to the lead;
                 // insertCustomer writes customer.ABN to CUST_ABN, so it is always NULL there).
                 RoundTrip(client.GetUnExportCustomerByCompanyID(company), _fqDatabase.SaveCustomer, _fqDatabase.GetCustomer, r => r.CustomerID,
-                    r => { r.Deleted = false; r.LG_CustomerID = 0; r.ABN = null; });
+                    r => { r.LG_CustomerID = 0; r.ABN = null; });
                 RoundTrip(client.GetUnExportInsurerByCompanyID(company), _fqDatabase.SaveInsurer, _fqDatabase.GetInsurer, r => r.InsurerID,
-                    r => { r.Deleted = false; r.LG_InsurerID = 0; });
+                    r => { r.LG_InsurerID = 0; });
 
                 // GLAccount: only the download. Its SaveGLAccount/GetAccMapping need the local SQL Server
                 // database (WelneTecDatabase.GetOldAccount); Update Mapping is tested in LocalDatabaseTests.
