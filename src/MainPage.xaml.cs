@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using WelneTec.Logger;
 using TelbeTia.ImportExportService;
@@ -176,7 +174,7 @@ namespace TelbeTia
                 {
                    
                         _fqDatabase.ClearAllTables();
-                        DownLoaAndSaveSQLITE(companyLoginId, username, password);
+                        DownloadAndSaveToSQLite(companyLoginId, username, password);
                         ReadAndSaveLocalDB();
 
                         AppendLog(" ");
@@ -220,7 +218,7 @@ namespace TelbeTia
 
         }
 
-        private void DownLoaAndSaveSQLITE(string companyLoginId, string username, string password)
+        private void DownloadAndSaveToSQLite(string companyLoginId, string username, string password)
         {
 
             ImportExportServiceClient importExportServiceClient = new ImportExportServiceClient();
@@ -233,10 +231,9 @@ namespace TelbeTia
             {
                 importExportServiceClient.Endpoint.Address = new EndpointAddress(currentWebServiceSetting.Url);
             }
-            List<GLAccount> gLAccounts;
             AppendLog(" ");
             AppendLog("downloading GLAccount..");
-            gLAccounts = importExportServiceClient.GetUnExportGLAccountByCompanyID(companyLoginId);
+            List<GLAccount> gLAccounts = importExportServiceClient.GetUnExportGLAccountByCompanyID(companyLoginId);
             if (gLAccounts.Count > 0)
                 {
                     _fqDatabase.SaveGLAccount(gLAccounts);
@@ -353,10 +350,10 @@ namespace TelbeTia
             #region CreditorInvoiceItem
             AppendLog(" ");
             AppendLog("downloading CreditorInvoiceItem..");
-            List<CreditorInvoiceItem> creditor2S = importExportServiceClient.GetUnExportCreditorInvoiceItemByCompanyID(companyLoginId);
-            if (creditor2S.Count > 0)
+            List<CreditorInvoiceItem> creditor2s = importExportServiceClient.GetUnExportCreditorInvoiceItemByCompanyID(companyLoginId);
+            if (creditor2s.Count > 0)
             {
-                _fqDatabase.SaveCreditor2(creditor2S);
+                _fqDatabase.SaveCreditor2(creditor2s);
                 AppendLog("CreditorInvoiceItem Saved to SQLITE!");
             }
             else
@@ -388,10 +385,10 @@ namespace TelbeTia
             #region ImportDebtor2
             AppendLog(" ");
             AppendLog("downloading Invoice Item..");
-            List<InvoiceItem> debtor2S = importExportServiceClient.GetUnExportInvoiceItemByCompanyID(companyLoginId);
-            if (debtor2S.Count > 0)
+            List<InvoiceItem> debtor2s = importExportServiceClient.GetUnExportInvoiceItemByCompanyID(companyLoginId);
+            if (debtor2s.Count > 0)
             {
-                _fqDatabase.SaveDebtor2(debtor2S);
+                _fqDatabase.SaveDebtor2(debtor2s);
                 AppendLog("Invoice Item Saved to SQLITE!");
             }
             else
@@ -423,10 +420,10 @@ namespace TelbeTia
 
             AppendLog(" ");
             AppendLog("downloading GLDetail..");
-            List<GLDetail> gltran2S = importExportServiceClient.GetUnExportGLDetailByCompanyID(companyLoginId);
-            if (gltran2S.Count > 0)
+            List<GLDetail> gltran2s = importExportServiceClient.GetUnExportGLDetailByCompanyID(companyLoginId);
+            if (gltran2s.Count > 0)
             {
-                _fqDatabase.SaveGltran2(gltran2S);
+                _fqDatabase.SaveGltran2(gltran2s);
                 AppendLog("GLDetail Saved to SQLITE!");
             }
             else
@@ -439,10 +436,10 @@ namespace TelbeTia
 
             AppendLog(" ");
             AppendLog("downloading Unclear..");
-            List<Uncleared> unclereds = importExportServiceClient.GetUnExportUnclearedByCompanyID(companyLoginId);
-            if (unclereds.Count > 0)
+            List<Uncleared> uncleareds = importExportServiceClient.GetUnExportUnclearedByCompanyID(companyLoginId);
+            if (uncleareds.Count > 0)
             {
-                _fqDatabase.SaveUncleared(unclereds);
+                _fqDatabase.SaveUncleared(uncleareds);
                 AppendLog("Uncleared Saved to SQLITE!");
             }
             else
@@ -462,7 +459,7 @@ namespace TelbeTia
             _localFQDatabase.insertInsurer(_fqDatabase.GetInsurer());
             _localFQDatabase.insertCustomer(_fqDatabase.GetCustomer());
             _localFQDatabase.insertGltran2(_fqDatabase.GetGltran2s());
-            _localFQDatabase.insertUncleared(_fqDatabase.GetUncleards());
+            _localFQDatabase.insertUncleared(_fqDatabase.GetUncleareds());
             _localFQDatabase.insertDebtor(_fqDatabase.GetDebtors());
             _localFQDatabase.insertDebtor2(_fqDatabase.GetDebtor2());
             _localFQDatabase.insertDebtorPayment(_fqDatabase.GetDebtorPayments());
@@ -581,10 +578,8 @@ namespace TelbeTia
             else
             {
 
-                    string quoteNoToUpload = _mainPageViewModel.QuoteNo;
-
                 _fqDatabase.DeleteCredential();
-                _fqDatabase.SavMainPageViewModel(_mainPageViewModel);
+                _fqDatabase.SaveMainPageViewModel(_mainPageViewModel);
 
                 _mainPageViewModel.Status = "";
                 ThreadStart threadStart = delegate { StartImport(_mainPageViewModel.CompanyLoginId, _mainPageViewModel.Username, _mainPageViewModel.Password); };
@@ -619,17 +614,14 @@ namespace TelbeTia
         private void addColumn()
         {
 
-            Boolean isExisted;
-            
-            isExisted = _localFQDatabase.IfColumnExist("GLTRAN2", "fqID");
-            if(!isExisted) _localFQDatabase.AddColumn("GLTRAN2", "fqID");
+            if (!_localFQDatabase.IfColumnExist("GLTRAN2", "fqID"))
+                _localFQDatabase.AddColumn("GLTRAN2", "fqID");
         }
 
         private void btnAddTable_Click(object sender, RoutedEventArgs e)
         {
-            Boolean IsExisted;
-            IsExisted = _localFQDatabase.IfColumnExist("GLTRAN2", "fqID");
-            if(!IsExisted) _localFQDatabase.AddColumn("GLTRAN2", "fqID");
+            if (!_localFQDatabase.IfColumnExist("GLTRAN2", "fqID"))
+                _localFQDatabase.AddColumn("GLTRAN2", "fqID");
         }
 
         private void btnAccMapping_Click(object sender, RoutedEventArgs e)
@@ -649,17 +641,15 @@ namespace TelbeTia
             _logger.RecordMessage("Updating account mapping.", Log.MessageType.Information);
             ValidateFields();
 
-            if (@Validation.GetHasError(textBoxCompanyId) || @Validation.GetHasError(textBoxUsername) || @Validation.GetHasError(passwordBox))
+            if (Validation.GetHasError(textBoxCompanyId) || Validation.GetHasError(textBoxUsername) || Validation.GetHasError(passwordBox))
             {
                 SetTextBoxFocus();
             }
             else
             {
-                string quoteNoToUpload = _mainPageViewModel.QuoteNo;
-               
                 _logger.RecordMessage("Updating account mapping.", Log.MessageType.Information);
                 _fqDatabase.DeleteCredential();
-                _fqDatabase.SavMainPageViewModel(_mainPageViewModel);
+                _fqDatabase.SaveMainPageViewModel(_mainPageViewModel);
 
                 _mainPageViewModel.Status = "";
                 ThreadStart threadStart = delegate { UpdateAccMapping(_mainPageViewModel.CompanyLoginId, _mainPageViewModel.Username, _mainPageViewModel.Password); };
@@ -687,10 +677,9 @@ namespace TelbeTia
                                         new SetWindowControlStatusDelegate(SetFormControlStatus), false);
                 if (validateLogin(companyLoginId, username, password))
                 {
-                    List<GLAccount> gLAccounts;
                     AppendLog(" ");
                     AppendLog("downloading GLAccount..");
-                    gLAccounts = importExportServiceClient.GetUnExportGLAccountByCompanyID(companyLoginId);
+                    List<GLAccount> gLAccounts = importExportServiceClient.GetUnExportGLAccountByCompanyID(companyLoginId);
                     if (gLAccounts.Count > 0)
                     {
                         _fqDatabase.SaveGLAccount(gLAccounts);

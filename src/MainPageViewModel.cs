@@ -13,7 +13,6 @@ namespace TelbeTia
         private string _username;
         private string _password;
         private string _status;
-        private string _quoteNo;
         private bool _skipSupplementary;
         private bool _skipImages;
 
@@ -41,12 +40,6 @@ namespace TelbeTia
         {
             get { return _status; }
             set { _status = value; OnPropertyChanged("Status"); }
-        }
-
-        public string QuoteNo
-        {
-            get { return _quoteNo; }
-            set { _quoteNo = value; OnPropertyChanged("QuoteNo"); }
         }
 
         public bool SkipSupplementary

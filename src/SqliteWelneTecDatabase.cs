@@ -166,7 +166,7 @@ namespace TelbeTia
         /// Inserts a new credential row with both skip flags. As with SaveCredential, clear the
         /// table first so the reader sees this row.
         /// </summary>
-        public void SavMainPageViewModel(MainPageViewModel mainPageViewModel)
+        public void SaveMainPageViewModel(MainPageViewModel mainPageViewModel)
         {
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
@@ -312,7 +312,7 @@ namespace TelbeTia
                 }
             }
         }
-        public List<Uncleared> GetUncleards()
+        public List<Uncleared> GetUncleareds()
         {
             var uncleareds = new List<Uncleared>();
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))

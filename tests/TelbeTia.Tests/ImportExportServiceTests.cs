@@ -77,7 +77,7 @@ namespace TelbeTia.Tests
                 // SaveGltran2 writes "Inv # " as "Inv # FQ" in the remark.
                 RoundTrip(client.GetUnExportGLDetailByCompanyID(company), _fqDatabase.SaveGltran2, _fqDatabase.GetGltran2s, r => r.GLDetailID,
                     r => r.Remarks = r.Remarks.Replace("Inv # ", "Inv # FQ"));
-                RoundTrip(client.GetUnExportUnclearedByCompanyID(company), _fqDatabase.SaveUncleared, _fqDatabase.GetUncleards, r => r.UnclearedID, r => { });
+                RoundTrip(client.GetUnExportUnclearedByCompanyID(company), _fqDatabase.SaveUncleared, _fqDatabase.GetUncleareds, r => r.UnclearedID, r => { });
                 // LG_* are not stored. QTNNO is stored, but GetDebtors does not read it back (insertDebtor does not use QuoteID).
                 RoundTrip(client.GetUnExportInvoiceByCompanyID(company), _fqDatabase.SaveDebtor, _fqDatabase.GetDebtors, r => r.InvoiceID,
                     r => { r.QuoteID = null; r.LG_InvoiceNo = null; r.LG_CustomerID = null; r.LG_InsurerID = null; });

@@ -18,7 +18,7 @@ namespace TelbeTia.Tests
         public void CredentialIsStoredEncryptedAndReadBackAsTyped()
         {
             _fqDatabase.DeleteCredential();
-            _fqDatabase.SavMainPageViewModel(new MainPageViewModel
+            _fqDatabase.SaveMainPageViewModel(new MainPageViewModel
             {
                 CompanyLoginId = "ACME", Username = "anna", Password = "s3cret!", SkipImages = true
             });

@@ -64,7 +64,7 @@ namespace TelbeTia.Tests
             _localFQDatabase.insertInsurer(_fqDatabase.GetInsurer());
             _localFQDatabase.insertCustomer(_fqDatabase.GetCustomer());
             _localFQDatabase.insertGltran2(_fqDatabase.GetGltran2s());
-            _localFQDatabase.insertUncleared(_fqDatabase.GetUncleards());
+            _localFQDatabase.insertUncleared(_fqDatabase.GetUncleareds());
             _localFQDatabase.insertDebtor(_fqDatabase.GetDebtors());
             _localFQDatabase.insertDebtor2(_fqDatabase.GetDebtor2());
             _localFQDatabase.insertDebtorPayment(_fqDatabase.GetDebtorPayments());
