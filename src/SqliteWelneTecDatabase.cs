@@ -28,7 +28,6 @@ namespace TelbeTia
                 conn.Open();
 
                 string sql = "select * from WebServiceSetting where type = @Type";
-                var simpleCryptography = new SimpleCryptography();
 
                 using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
                 {
@@ -198,8 +197,6 @@ namespace TelbeTia
             {
                 conn.Open();
 
-                SimpleCryptography simpleCryptography = new SimpleCryptography();
-
                 using (SQLiteCommand cmd = new SQLiteCommand(conn))
                 {
                     using (var transaction = conn.BeginTransaction())
@@ -363,8 +360,6 @@ namespace TelbeTia
             {
                 conn.Open();
 
-                var simpleCryptography = new SimpleCryptography();
-
                 using (SQLiteCommand cmd = new SQLiteCommand(conn))
                 {
                     using (var transaction = conn.BeginTransaction())
@@ -449,8 +444,6 @@ namespace TelbeTia
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
                 conn.Open();
-
-                var simpleCryptography = new SimpleCryptography();
 
                 using (SQLiteCommand cmd = new SQLiteCommand(conn))
                 {
@@ -1099,12 +1092,9 @@ namespace TelbeTia
                 }
             }
         }
-        /// <summary>
-        /// The fully qualified type is used so the service's Vendor class is the one mapped.
-        /// </summary>
-        public List<TelbeTia.ImportExportService.Vendor> GetVendor()
+        public List<Vendor> GetVendor()
         {
-            var vendors = new List<TelbeTia.ImportExportService.Vendor>();
+            var vendors = new List<Vendor>();
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
                 conn.Open();
@@ -1119,7 +1109,7 @@ namespace TelbeTia
                         {
                             while (rdr.Read())
                             {
-                                TelbeTia.ImportExportService.Vendor vendor = new TelbeTia.ImportExportService.Vendor()
+                                Vendor vendor = new Vendor()
                                 {
                                     Name = rdr["NAME"].ToString(),
                                     AccountNo = rdr["ACCNO"].ToString(),
@@ -1145,7 +1135,7 @@ namespace TelbeTia
         /// <summary>
         /// Inserts customers in one transaction.
         /// </summary>
-        public void SaveCustomer(List<TelbeTia.ImportExportService.Customer> Customers)
+        public void SaveCustomer(List<Customer> customers)
         {
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
@@ -1155,7 +1145,7 @@ namespace TelbeTia
                 {
                     using (var transaction = conn.BeginTransaction())
                     {
-                        foreach (var customer in Customers)
+                        foreach (var customer in customers)
                         {
                             cmd.Parameters.Add(new SQLiteParameter("@CUST_ID", customer.CustomerID));
                             cmd.Parameters.Add(new SQLiteParameter("@NAME", customer.FullName));
@@ -1175,9 +1165,9 @@ namespace TelbeTia
                 }
             }
         }
-        public List<TelbeTia.ImportExportService.Customer> GetCustomer()
+        public List<Customer> GetCustomer()
         {
-            var customers = new List<TelbeTia.ImportExportService.Customer>();
+            var customers = new List<Customer>();
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
                 conn.Open();
@@ -1192,7 +1182,7 @@ namespace TelbeTia
                         {
                             while (rdr.Read())
                             {
-                                TelbeTia.ImportExportService.Customer customer = new TelbeTia.ImportExportService.Customer()
+                                Customer customer = new Customer()
                                 {
                                     FullName = rdr["NAME"].ToString(),
                                     Account = rdr["ACCOUNT"].ToString(),
@@ -1215,7 +1205,7 @@ namespace TelbeTia
         /// <summary>
         /// Inserts insurers in one transaction.
         /// </summary>
-        public void SaveInsurer(List<TelbeTia.ImportExportService.Insurer> insurers)
+        public void SaveInsurer(List<Insurer> insurers)
         {
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
@@ -1264,9 +1254,9 @@ namespace TelbeTia
                 }
             }
         }
-        public List<TelbeTia.ImportExportService.Insurer> GetInsurer()
+        public List<Insurer> GetInsurer()
         {
-            var insurers = new List<TelbeTia.ImportExportService.Insurer>();
+            var insurers = new List<Insurer>();
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
                 conn.Open();
@@ -1282,7 +1272,7 @@ namespace TelbeTia
                             while (rdr.Read())
                             {
 
-                                TelbeTia.ImportExportService.Insurer insurer = new TelbeTia.ImportExportService.Insurer()
+                                Insurer insurer = new Insurer()
                                 {
                                     InsurerID = Guid.Parse(rdr["InsurerID"].ToString()),
                                     Name = rdr["NAME"].ToString(),
@@ -1319,16 +1309,14 @@ namespace TelbeTia
             return insurers;
         }
 
-        public void SaveGLAccount(List<TelbeTia.ImportExportService.GLAccount> gLAccounts)
+        public void SaveGLAccount(List<GLAccount> gLAccounts)
         {
             // Old accounts come from the other database class, not from this SQLite file. Both
             // lists are read before the transaction opens.
             WelneTecDatabase welneTecDatabase = new WelneTecDatabase();
-            List<GLAccount> oldaccs = new List<GLAccount>();
-            oldaccs = welneTecDatabase.GetOldAccount();
+            List<GLAccount> oldaccs = welneTecDatabase.GetOldAccount();
 
-            List<TelbeTia.ImportExportService.GLAccount> existingaccmappings = new List<GLAccount>();
-            existingaccmappings = GetAccMapping();
+            List<GLAccount> existingaccmappings = GetAccMapping();
 
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
@@ -1344,8 +1332,8 @@ namespace TelbeTia
                             // skipped. The match ignores case and surrounding spaces. The existing
                             // list is loaded once before the loop, so two entries with the same
                             // NewAccount in one call are both inserted.
-                            var existingOldNewIsAcc = existingaccmappings.FirstOrDefault(oa => oa.NewAccount.Trim().ToLower() == gLAccount.NewAccount.Trim().ToLower());
-                            if (existingOldNewIsAcc != null)
+                            var existingMapping = existingaccmappings.FirstOrDefault(oa => oa.NewAccount.Trim().ToLower() == gLAccount.NewAccount.Trim().ToLower());
+                            if (existingMapping != null)
                             {
                                 continue;
                             }
@@ -1384,7 +1372,7 @@ namespace TelbeTia
         /// <summary>
         /// Rows come back sorted by NewAccount text, so "10" sorts before "9".
         /// </summary>
-        public List<TelbeTia.ImportExportService.GLAccount> GetAccMapping()
+        public List<GLAccount> GetAccMapping()
         {
             var gLAccounts = new List<GLAccount>();
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
@@ -1489,16 +1477,16 @@ namespace TelbeTia
             // The connection is not in a using block. It is closed only after a successful Fill,
             // so an exception leaves it open until it is collected.
             SQLiteConnection conn = new SQLiteConnection(_connectionString);
-            using (System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand("PRAGMA table_info(" + QuoteIdentifier(tableName) + ");"))
+            using (SQLiteCommand cmd = new SQLiteCommand("PRAGMA table_info(" + QuoteIdentifier(tableName) + ");"))
             {
-                var dt = new System.Data.DataTable();
+                var dt = new DataTable();
                 cmd.Connection = conn;
                 cmd.Connection.Open();
 
-                System.Data.SQLite.SQLiteDataAdapter da = null;
+                SQLiteDataAdapter da = null;
                 try
                 {
-                    da = new System.Data.SQLite.SQLiteDataAdapter(cmd);
+                    da = new SQLiteDataAdapter(cmd);
                     da.Fill(dt);
                     // The connection is closed before the names are scanned, because the DataTable
                     // already holds every row.
@@ -1526,7 +1514,7 @@ namespace TelbeTia
         {
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             // SQLite gives CHAR(50) text affinity and does not enforce the length of 50.
-            using (System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand("ALTER TABLE " + QuoteIdentifier(tableName) + " ADD COLUMN " + QuoteIdentifier(columnName) + " CHAR(50)"))
+            using (SQLiteCommand cmd = new SQLiteCommand("ALTER TABLE " + QuoteIdentifier(tableName) + " ADD COLUMN " + QuoteIdentifier(columnName) + " CHAR(50)"))
             {
                 cmd.Connection = conn;
                 cmd.Connection.Open();
