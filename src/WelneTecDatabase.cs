@@ -10,9 +10,9 @@ namespace TelbeTia
     {
         /// <summary>
         /// The prefix put on service numbers so imported invoices can be told apart in the local
-        /// tables. Some methods use the literal "FQ" instead.
+        /// tables.
         /// </summary>
-        private static string noPrefix = "FQ";
+        private static string numberPrefix = "FQ";
         private readonly SqliteWelneTecDatabase _fqLiteDB = new SqliteWelneTecDatabase();
 
         public WelneTecDatabase()
@@ -25,94 +25,86 @@ namespace TelbeTia
         public void insertGltran2(List<ImportExportService.GLDetail> gltran2s)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelGLDetails = new List<ImportExportService.GLDetail>();
-            panelGLDetails = GetGLDetailNewID();
+            var panelGLDetails = GetGLDetailNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
-                try
+                using (var command = conn.PanelSQLConnection.CreateCommand())
                 {
-                    using (var command = conn.PanelSQLConnection.CreateCommand())
+                    using (var transaction = conn.PanelSQLConnection.BeginTransaction())
                     {
-                        using (var transaction = conn.PanelSQLConnection.BeginTransaction())
+                        command.Transaction = transaction;
+                        foreach (var gltran2 in gltran2s)
                         {
-                            command.Transaction = transaction;
-                            foreach (var gltran2 in gltran2s)
-                            {
-                                command.Parameters.Add(new SqlParameter("@fqID", gltran2.GLDetailID.ToString()));
-                                command.Parameters.Add(new SqlParameter("@TRAN_TYPE", gltran2.TransactionType));
-                                command.Parameters.Add(new SqlParameter("@TRAN_NO", gltran2.TransactionType));
-                                command.Parameters.Add(new SqlParameter("@TRAN_DATE", gltran2.TransactionDate));
-                                command.Parameters.Add(new SqlParameter("@STATUS", gltran2.Status));
-                                command.Parameters.Add(new SqlParameter("@DR", gltran2.Debit));
-                                command.Parameters.Add(new SqlParameter("@CR", gltran2.Credit));
-                                // REMARKS is cut to 30 characters. A null Remarks throws here.
-                                command.Parameters.Add(new SqlParameter("@REMARKS", gltran2.Remarks.ToString().Substring(0, gltran2.Remarks.Length <= 30 ? gltran2.Remarks.Length : 30)));
-                                command.Parameters.Add(new SqlParameter("@TRAN_KEY", gltran2.TransactionKey));
-                                command.Parameters.Add(new SqlParameter("@TRAN_CODE", gltran2.TransactionCode));
-                                // Service account codes are translated to local codes through the
-                                // SQLite mapping table. An unmapped or null code is stored as a
-                                // single space. A mapping whose old code is null is stored as an
-                                // empty string.
-                                var am = fqAccounts.FirstOrDefault(x => x.NewAccount == (gltran2.Account ?? " "));
-                                if (am == null)
-                                    command.Parameters.Add(new SqlParameter("@ACCOUNT", " "));
-                                else
-                                    command.Parameters.Add(new SqlParameter("@ACCOUNT", am.OldAccount ?? ""));
+                            command.Parameters.Add(new SqlParameter("@fqID", gltran2.GLDetailID.ToString()));
+                            command.Parameters.Add(new SqlParameter("@TRAN_TYPE", gltran2.TransactionType));
+                            command.Parameters.Add(new SqlParameter("@TRAN_NO", gltran2.TransactionType));
+                            command.Parameters.Add(new SqlParameter("@TRAN_DATE", gltran2.TransactionDate));
+                            command.Parameters.Add(new SqlParameter("@STATUS", gltran2.Status));
+                            command.Parameters.Add(new SqlParameter("@DR", gltran2.Debit));
+                            command.Parameters.Add(new SqlParameter("@CR", gltran2.Credit));
+                            // REMARKS is cut to 30 characters. A null Remarks throws here.
+                            command.Parameters.Add(new SqlParameter("@REMARKS", gltran2.Remarks.Substring(0, gltran2.Remarks.Length <= 30 ? gltran2.Remarks.Length : 30)));
+                            command.Parameters.Add(new SqlParameter("@TRAN_KEY", gltran2.TransactionKey));
+                            command.Parameters.Add(new SqlParameter("@TRAN_CODE", gltran2.TransactionCode));
+                            // Service account codes are translated to local codes through the
+                            // SQLite mapping table. An unmapped or null code is stored as a
+                            // single space. A mapping whose old code is null is stored as an
+                            // empty string.
+                            var am = fqAccounts.FirstOrDefault(x => x.NewAccount == (gltran2.Account ?? " "));
+                            if (am == null)
+                                command.Parameters.Add(new SqlParameter("@ACCOUNT", " "));
+                            else
+                                command.Parameters.Add(new SqlParameter("@ACCOUNT", am.OldAccount ?? ""));
 
-                                // Existence is judged by fqID alone against a snapshot taken
-                                // before the batch starts. Two rows with the same ID in one batch
-                                // would both take the insert path.
-                                var gltran2_existed = panelGLDetails.FirstOrDefault(i => i.GLDetailID == gltran2.GLDetailID);
-                                if (gltran2_existed == null)
+                            // Existence is judged by fqID alone against a snapshot taken
+                            // before the batch starts. Two rows with the same ID in one batch
+                            // would both take the insert path.
+                            var gltran2_existed = panelGLDetails.FirstOrDefault(i => i.GLDetailID == gltran2.GLDetailID);
+                            if (gltran2_existed == null)
+                            {
+                                // A deleted record that was never copied locally still issues
+                                // a delete, which affects no rows. It is logged with isNew
+                                // false.
+                                if (!gltran2.Deleted)
                                 {
-                                    // A deleted record that was never copied locally still issues
-                                    // a delete, which affects no rows. It is logged with isNew
-                                    // false.
-                                    if (!gltran2.Deleted)
-                                    {
-                                        var exportlog = new ExportLog() { AssetID = gltran2.GLDetailID, isNew = true };
-                                        exportlogs.Add(exportlog);
-                                        //Insert
-                                        command.CommandText = "insert into Gltran2 (fqID,TRAN_TYPE,TRAN_NO,TRAN_DATE,STATUS,ACCOUNT,DR,CR,REMARKS,TRAN_KEY,TRAN_CODE)\r\n                                      values (@fqID,@TRAN_TYPE,@TRAN_NO,@TRAN_DATE,@STATUS,@ACCOUNT,@DR,@CR,@REMARKS,@TRAN_KEY,@TRAN_CODE)";
-                                    }
-                                    else
-                                    {
-                                        var exportlog = new ExportLog() { AssetID = gltran2.GLDetailID, isNew = false };
-                                        exportlogs.Add(exportlog);
-                                        command.CommandText = "delete Gltran2 where fqID=@fqID";
-                                    }
+                                    var exportlog = new ExportLog() { AssetID = gltran2.GLDetailID, isNew = true };
+                                    exportlogs.Add(exportlog);
+                                    //Insert
+                                    command.CommandText = "insert into Gltran2 (fqID,TRAN_TYPE,TRAN_NO,TRAN_DATE,STATUS,ACCOUNT,DR,CR,REMARKS,TRAN_KEY,TRAN_CODE)\r\n                                      values (@fqID,@TRAN_TYPE,@TRAN_NO,@TRAN_DATE,@STATUS,@ACCOUNT,@DR,@CR,@REMARKS,@TRAN_KEY,@TRAN_CODE)";
                                 }
-                                else //update
+                                else
                                 {
                                     var exportlog = new ExportLog() { AssetID = gltran2.GLDetailID, isNew = false };
                                     exportlogs.Add(exportlog);
-                                    if (gltran2.Deleted)
-                                    {
-                                        command.CommandText = "delete Gltran2 where fqID=@fqID";
-                                    }
-                                    else
-                                    {
-                                        command.CommandText = "Update Gltran2 set TRAN_TYPE=@TRAN_TYPE,TRAN_NO=@TRAN_NO,TRAN_DATE=@TRAN_DATE,STATUS=@STATUS,ACCOUNT=@ACCOUNT,DR=@DR\r\n                                        ,CR=@CR,REMARKS=@REMARKS,TRAN_KEY=@TRAN_KEY,TRAN_CODE=@TRAN_CODE where fqID=@fqID";
-                                    }
-
+                                    command.CommandText = "delete Gltran2 where fqID=@fqID";
                                 }
-                                // The command object is reused for every record. Its parameters
-                                // are cleared after each execute, so the next record can add the
-                                // same names again without a duplicate-name error.
-                                command.ExecuteNonQuery();
-                                command.Parameters.Clear();
                             }
-                            // All rows of a batch commit together. An exception before this point
-                            // leaves the transaction uncommitted, and disposing it rolls the whole
-                            // batch back; it is passed on, so no log is saved for a failed batch.
-                            transaction.Commit();
+                            else //update
+                            {
+                                var exportlog = new ExportLog() { AssetID = gltran2.GLDetailID, isNew = false };
+                                exportlogs.Add(exportlog);
+                                if (gltran2.Deleted)
+                                {
+                                    command.CommandText = "delete Gltran2 where fqID=@fqID";
+                                }
+                                else
+                                {
+                                    command.CommandText = "Update Gltran2 set TRAN_TYPE=@TRAN_TYPE,TRAN_NO=@TRAN_NO,TRAN_DATE=@TRAN_DATE,STATUS=@STATUS,ACCOUNT=@ACCOUNT,DR=@DR\r\n                                        ,CR=@CR,REMARKS=@REMARKS,TRAN_KEY=@TRAN_KEY,TRAN_CODE=@TRAN_CODE where fqID=@fqID";
+                                }
+
+                            }
+                            // The command object is reused for every record. Its parameters
+                            // are cleared after each execute, so the next record can add the
+                            // same names again without a duplicate-name error.
+                            command.ExecuteNonQuery();
+                            command.Parameters.Clear();
                         }
+                        // All rows of a batch commit together. An exception before this point
+                        // leaves the transaction uncommitted, and disposing it rolls the whole
+                        // batch back; it is passed on, so no log is saved for a failed batch.
+                        transaction.Commit();
                     }
-                }
-                catch (Exception ex)
-                {
-                    throw;
                 }
             }
             _fqLiteDB.SaveExportLog(exportlogs);
@@ -125,8 +117,7 @@ namespace TelbeTia
         public void insertUncleared(List<ImportExportService.Uncleared> uncleareds)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelUncleareds = new List<ImportExportService.Uncleared>();
-            panelUncleareds = GetUnclearedNewID();
+            var panelUncleareds = GetUnclearedNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -165,7 +156,7 @@ namespace TelbeTia
 
                             if (uncleared_existed == null)
                             {
-                                if (!uncleared.Deleted ==true)
+                                if (!uncleared.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = uncleared.UnclearedID, isNew = true };
@@ -208,12 +199,9 @@ namespace TelbeTia
         public void insertDebtor(List<ImportExportService.Invoice> invoices)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelInvoices = new List<ImportExportService.Invoice>();
-            panelInvoices = GetInvoiceNewID();
-            var panelCustomers = new List<ImportExportService.Customer>();
-            panelCustomers = GetCustomerNewID();
-            var panelInsurers = new List<ImportExportService.Insurer>();
-            panelInsurers = GetInsurerNewID();
+            var panelInvoices = GetInvoiceNewID();
+            var panelCustomers = GetCustomerNewID();
+            var panelInsurers = GetInsurerNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -229,9 +217,9 @@ namespace TelbeTia
                             // code and the suffix. For example, number 1234, type 2 and suffix "B"
                             // give "FQ1234/2B". Anything past 12 characters is dropped on the next
                             // line.
-                            var fqInvno = noPrefix + invoice.InvoiceNo.ToString() + "/" + invoice.InvoiceType + invoice.Suffix;
-                            var lgInvno = fqInvno.ToString().Substring(0, fqInvno.Length <= 12 ? fqInvno.Length : 12);
-                            command.Parameters.Add(new SqlParameter("@INVNO", fqInvno.ToString().Substring(0, fqInvno.Length <= 12 ? fqInvno.Length : 12)));
+                            var fqInvno = numberPrefix + invoice.InvoiceNo.ToString() + "/" + invoice.InvoiceType + invoice.Suffix;
+                            var lgInvno = fqInvno.Substring(0, fqInvno.Length <= 12 ? fqInvno.Length : 12);
+                            command.Parameters.Add(new SqlParameter("@INVNO", lgInvno));
                             command.Parameters.Add(new SqlParameter("@INVDATE", invoice.InvoiceDate));
                             command.Parameters.Add(new SqlParameter("@AMOUNT", invoice.TotalExGST));
                             command.Parameters.Add(new SqlParameter("@GST_AMT", invoice.GST));
@@ -244,7 +232,7 @@ namespace TelbeTia
                             command.Parameters.Add(new SqlParameter("@MISC", invoice.MiscTotal == null ? (object)DBNull.Value : invoice.MiscTotal));
                             command.Parameters.Add(new SqlParameter("@EXTRA_CHG", invoice.ExtraCharge == null ? (object)DBNull.Value : invoice.ExtraCharge));
                             // REFERENCE is cut to 20 characters. A null Reference throws.
-                            command.Parameters.Add(new SqlParameter("@REFERENCE", invoice.Reference.ToString().Substring(0, invoice.Reference.Length <= 20 ? invoice.Reference.Length : 20)));
+                            command.Parameters.Add(new SqlParameter("@REFERENCE", invoice.Reference.Substring(0, invoice.Reference.Length <= 20 ? invoice.Reference.Length : 20)));
                             // Type code 5 is stored as "Q". Every other type is stored as its
                             // number in text form.
                             command.Parameters.Add(new SqlParameter("@INVTYPE", invoice.InvoiceType == 5 ? "Q" : invoice.InvoiceType.ToString()));
@@ -273,7 +261,7 @@ namespace TelbeTia
                             var insurer = panelInsurers.FirstOrDefault(vd => vd.Name.ToLower() == (invoice.Insurer.ToLower()));
                             if (insurer != null)
                             {
-                                command.Parameters.Add(new SqlParameter("@INSURER_ID", (object)insurer.LG_InsurerID));
+                                command.Parameters.Add(new SqlParameter("@INSURER_ID", insurer.LG_InsurerID));
                             }
                             else
                             {
@@ -291,7 +279,7 @@ namespace TelbeTia
                                 var customer = panelCustomers.FirstOrDefault(vd => vd.FullName.ToLower() == (invoice.Customer.Substring(0, invoice.Customer.Length <= 35 ? invoice.Customer.Length : 35).ToLower()));
                                 if (customer != null)
                                 {
-                                    command.Parameters.Add(new SqlParameter("@CUST_ID", (object)customer.LG_CustomerID));
+                                    command.Parameters.Add(new SqlParameter("@CUST_ID", customer.LG_CustomerID));
                                 }
                                 else
                                 {
@@ -307,7 +295,7 @@ namespace TelbeTia
 
                             if (invoice_existed == null)
                             {
-                                if (!invoice.Deleted == true)
+                                if (!invoice.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = invoice.InvoiceID, isNew = true };
@@ -327,7 +315,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = invoice.InvoiceID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (invoice.Deleted == true)
+                                if (invoice.Deleted)
                                 {
                                     command.CommandText = "delete Debtor WHERE fqID=@fqID";
                                 }
@@ -350,8 +338,7 @@ namespace TelbeTia
         public void insertDebtor2(List<ImportExportService.InvoiceItem> invoiceItems)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelInvoiceItems = new List<ImportExportService.InvoiceItem>();
-            panelInvoiceItems = GetInvoiceItemNewID();
+            var panelInvoiceItems = GetInvoiceItemNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -365,7 +352,7 @@ namespace TelbeTia
                             command.Parameters.Add(new SqlParameter("@fqID", invoiceItem.InvoiceItemID.ToString()));
                             // INVNO here is "FQ" plus the bare number with no type or suffix, and
                             // it is not cut to 12 characters.
-                            command.Parameters.Add(new SqlParameter("@INVNO", "FQ" + invoiceItem.InvoiceNo));
+                            command.Parameters.Add(new SqlParameter("@INVNO", numberPrefix + invoiceItem.InvoiceNo));
                             command.Parameters.Add(new SqlParameter("@SCRIPT", invoiceItem.InvoiceItemDesc));
                             // A null amount or quantity is stored as 0, not NULL.
                             command.Parameters.Add(new SqlParameter("@AMOUNT", invoiceItem.TotalExGST == null ? 0 : invoiceItem.TotalExGST));
@@ -381,7 +368,7 @@ namespace TelbeTia
                             var invoiceitem_existed = panelInvoiceItems.FirstOrDefault(i => i.InvoiceItemID == invoiceItem.InvoiceItemID);
                             if (invoiceitem_existed == null)
                             {
-                                if (!invoiceItem.Deleted == true)
+                                if (!invoiceItem.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = invoiceItem.InvoiceItemID, isNew = true };
@@ -399,7 +386,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = invoiceItem.InvoiceItemID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (invoiceItem.Deleted == true)
+                                if (invoiceItem.Deleted)
                                 {
                                     command.CommandText = "delete Debtor2 where fqID=@fqID";
                                 }
@@ -423,10 +410,8 @@ namespace TelbeTia
         public void insertDebtorPayment(List<ImportExportService.InvoicePayment> invoicepayments)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelInvoiceItems = new List<ImportExportService.InvoicePayment>();
-            panelInvoiceItems = GetInvoicePaymentNewID();
-            var panelInvoices = new List<ImportExportService.Invoice>();
-            panelInvoices = GetInvoiceNewID();
+            var panelInvoicePayments = GetInvoicePaymentNewID();
+            var panelInvoices = GetInvoiceNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -438,7 +423,7 @@ namespace TelbeTia
                         foreach (var invoicePayment in invoicepayments)
                         {
                             command.Parameters.Add(new SqlParameter("@fqID", invoicePayment.InvoicePaymentID.ToString()));
-                            command.Parameters.Add(new SqlParameter("@INVNO", noPrefix + invoicePayment.InvoiceNo.ToString()));
+                            command.Parameters.Add(new SqlParameter("@INVNO", numberPrefix + invoicePayment.InvoiceNo.ToString()));
                             command.Parameters.Add(new SqlParameter("@PAID", invoicePayment.AmountPaid));
                             command.Parameters.Add(new SqlParameter("@PAYDATE", invoicePayment.PayDate));
                             command.Parameters.Add(new SqlParameter("@CHEQUE", invoicePayment.ChequeNo));
@@ -458,13 +443,13 @@ namespace TelbeTia
                             // The lookup key is only the prefix plus the number, with no "/type"
                             // or suffix. It finds a debtor row only when its stored INVNO is
                             // exactly that string. Otherwise both IDs are sent as "0".
-                            var invoice_listview = panelInvoices.FirstOrDefault(vd => vd.LG_InvoiceNo == noPrefix + invoicePayment.InvoiceNo.ToString());
-                            if (invoice_listview != null)
+                            var invoice = panelInvoices.FirstOrDefault(vd => vd.LG_InvoiceNo == numberPrefix + invoicePayment.InvoiceNo.ToString());
+                            if (invoice != null)
                             {
                                 // A null customer ID or insurer ID on the matched invoice is
                                 // written as 0, not as NULL.
-                                command.Parameters.Add(new SqlParameter("@CUST_ID", invoice_listview.LG_CustomerID == null ? (object)0 : (object)(invoice_listview.LG_CustomerID)));
-                                command.Parameters.Add(new SqlParameter("@INSURER_ID", invoice_listview.LG_InsurerID == null ? (object)0 : (object)(invoice_listview.LG_InsurerID)));
+                                command.Parameters.Add(new SqlParameter("@CUST_ID", invoice.LG_CustomerID == null ? (object)0 : invoice.LG_CustomerID));
+                                command.Parameters.Add(new SqlParameter("@INSURER_ID", invoice.LG_InsurerID == null ? (object)0 : invoice.LG_InsurerID));
                             }
                             else
                             {
@@ -472,10 +457,10 @@ namespace TelbeTia
                                 command.Parameters.Add(new SqlParameter("@INSURER_ID", "0"));
 
                             }
-                            var invoicePayment_existed = panelInvoiceItems.FirstOrDefault(i => i.InvoicePaymentID == invoicePayment.InvoicePaymentID);
+                            var invoicePayment_existed = panelInvoicePayments.FirstOrDefault(i => i.InvoicePaymentID == invoicePayment.InvoicePaymentID);
                             if (invoicePayment_existed == null)
                             {
-                                if (!invoicePayment.Deleted == true)
+                                if (!invoicePayment.Deleted)
                                 {
                                     var exportlog = new ExportLog() { AssetID = invoicePayment.InvoicePaymentID, isNew = true };
                                     exportlogs.Add(exportlog);
@@ -493,7 +478,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = invoicePayment.InvoicePaymentID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (invoicePayment.Deleted == true)
+                                if (invoicePayment.Deleted)
                                 {
                                     command.CommandText = "delete DebtorPayment where fqID=@fqID";
                                 }
@@ -515,10 +500,8 @@ namespace TelbeTia
         public void insertCreditor(List<ImportExportService.CreditorInvoice> creditorinvoices)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelCreditorInvoices = new List<ImportExportService.CreditorInvoice>();
-            panelCreditorInvoices = GetCreditorInvoiceNewID();
-            var panelVendors = new List<ImportExportService.Vendor>();
-            panelVendors = GetVendorNewID();
+            var panelCreditorInvoices = GetCreditorInvoiceNewID();
+            var panelVendors = GetVendorNewID();
             var exportlogs = new List<ExportLog>();
             var invnos = new List<string>();
             using (var conn = new LocalDBConnection())
@@ -531,11 +514,11 @@ namespace TelbeTia
                         foreach (var creditorinvoice in creditorinvoices)
                         {
                             command.Parameters.Add(new SqlParameter("@fqID", creditorinvoice.CreditorInvoiceID.ToString()));
-                            var invno = noPrefix + creditorinvoice.InvoiceNo.ToString();
+                            var invno = numberPrefix + creditorinvoice.InvoiceNo.ToString();
                             // The number is cut to 12 characters before the clash check, so the
                             // check compares the same form that gets stored. For example, "FQ" +
                             // "12345678901" gives 13 characters, which is cut to "FQ1234567890".
-                            invno = invno.ToString().Substring(0, invno.Length <= 12 ? invno.Length : 12);
+                            invno = invno.Substring(0, invno.Length <= 12 ? invno.Length : 12);
 
                             command.Parameters.Add(new SqlParameter("@INVDATE", creditorinvoice.InvoiceDate));
                             command.Parameters.Add(new SqlParameter("@GST_PAID", creditorinvoice.GSTPaid == null ? (object)DBNull.Value : creditorinvoice.GSTPaid));
@@ -585,7 +568,7 @@ namespace TelbeTia
                                 // invno keeps its colliding value.
                                 for (char j = 'A'; j < 'Z'; j++)
                                 {
-                                    var invnoTemp = invno.ToString().Substring(0, invno.Length <= 10 ? invno.Length : 10);
+                                    var invnoTemp = invno.Substring(0, invno.Length <= 10 ? invno.Length : 10);
                                     invnoTemp = invnoTemp + "-" + j.ToString();
                                     var creditorinvno_exist = panelCreditorInvoices.FirstOrDefault(i => i.CreditorInvoiceID != creditorinvoice.CreditorInvoiceID && i.InvoiceNo == invnoTemp);
                                     if (creditorinvno_exist == null && !invnos.Contains(invnoTemp))
@@ -596,13 +579,11 @@ namespace TelbeTia
 
                                 }
                             }
-                            // By now invno is at most 12 characters, whether it was cut earlier or
-                            // suffixed. This cut is a no-op kept for the column width.
-                            command.Parameters.Add(new SqlParameter("@INVNO", invno.ToString().Substring(0, invno.Length <= 12 ? invno.Length : 12)));
+                            command.Parameters.Add(new SqlParameter("@INVNO", invno));
 
                             if (creditor_existed == null)
                             {
-                                if (!creditorinvoice.Deleted == true)
+                                if (!creditorinvoice.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = creditorinvoice.CreditorInvoiceID, isNew = true };
@@ -620,7 +601,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = creditorinvoice.CreditorInvoiceID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (creditorinvoice.Deleted == true)
+                                if (creditorinvoice.Deleted)
                                 {
                                     command.CommandText = "delete Creditor where fqID=@fqID";
                                 }
@@ -647,16 +628,13 @@ namespace TelbeTia
         public void insertCreditor2(List<ImportExportService.CreditorInvoiceItem> creditorInvoiceItems)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelCreditorInvoiceItems = new List<ImportExportService.CreditorInvoiceItem>();
-            panelCreditorInvoiceItems = GetCreditorInvoiceItemNewID();
+            var panelCreditorInvoiceItems = GetCreditorInvoiceItemNewID();
             // An empty list returns before any connection or transaction is opened. The item IDs
             // above are still read first.
             if (creditorInvoiceItems.Count == 0)
                 return;
-            var panelCreditorInvoices = new List<ImportExportService.CreditorInvoice>();
-            panelCreditorInvoices = GetCreditorInvoiceNewID();
-            var panelVendors = new List<ImportExportService.Vendor>();
-            panelVendors = GetVendorNewID();
+            var panelCreditorInvoices = GetCreditorInvoiceNewID();
+            var panelVendors = GetVendorNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -668,11 +646,11 @@ namespace TelbeTia
                         foreach (var creditorInvoiceItem in creditorInvoiceItems)
                         {
                             command.Parameters.Add(new SqlParameter("@fqID", creditorInvoiceItem.CreditorInvoiceItemID.ToString()));
-                            var fqCreditorInvoiceNo = "FQ" + creditorInvoiceItem.InvoiceNo;
-                            fqCreditorInvoiceNo = fqCreditorInvoiceNo.ToString().Substring(0, fqCreditorInvoiceNo.Length <= 12 ? fqCreditorInvoiceNo.Length : 12);
-                            command.Parameters.Add(new SqlParameter("@INVNO", fqCreditorInvoiceNo.ToString().Substring(0, fqCreditorInvoiceNo.Length <= 12 ? fqCreditorInvoiceNo.Length : 12)));
+                            var fqCreditorInvoiceNo = numberPrefix + creditorInvoiceItem.InvoiceNo;
+                            fqCreditorInvoiceNo = fqCreditorInvoiceNo.Substring(0, fqCreditorInvoiceNo.Length <= 12 ? fqCreditorInvoiceNo.Length : 12);
+                            command.Parameters.Add(new SqlParameter("@INVNO", fqCreditorInvoiceNo));
                             // DESCRIPT is cut to 40 characters. A null ItemDesc throws.
-                            command.Parameters.Add(new SqlParameter("@DESCRIPT", creditorInvoiceItem.ItemDesc.ToString().Substring(0, creditorInvoiceItem.ItemDesc.Length <= 40 ? creditorInvoiceItem.ItemDesc.Length : 40)));
+                            command.Parameters.Add(new SqlParameter("@DESCRIPT", creditorInvoiceItem.ItemDesc.Substring(0, creditorInvoiceItem.ItemDesc.Length <= 40 ? creditorInvoiceItem.ItemDesc.Length : 40)));
                             command.Parameters.Add(new SqlParameter("@AMOUNT", creditorInvoiceItem.AmountExGST));
                             command.Parameters.Add(new SqlParameter("@GST_AMT", creditorInvoiceItem.GST));
                             command.Parameters.Add(new SqlParameter("@TOTALAMT", creditorInvoiceItem.AmountIncGST));
@@ -687,10 +665,10 @@ namespace TelbeTia
                             // This lookup uses the "FQ" number cut to 12 characters, the same form
                             // that insertCreditor stores. An unmatched number falls back to
                             // CREDITOR_ID 1.
-                            var creditorinvoice_listview = panelCreditorInvoices.FirstOrDefault(ci => ci.InvoiceNo == fqCreditorInvoiceNo);
-                            if (creditorinvoice_listview != null)
+                            var creditorInvoice = panelCreditorInvoices.FirstOrDefault(ci => ci.InvoiceNo == fqCreditorInvoiceNo);
+                            if (creditorInvoice != null)
                             {
-                                command.Parameters.Add(new SqlParameter("@CREDITOR_ID", creditorinvoice_listview.LG_Creditor_ID));
+                                command.Parameters.Add(new SqlParameter("@CREDITOR_ID", creditorInvoice.LG_Creditor_ID));
                             }
                             else
                             {
@@ -712,7 +690,7 @@ namespace TelbeTia
                             var creditorInvoiceItem_existed = panelCreditorInvoiceItems.FirstOrDefault(i => i.CreditorInvoiceItemID == creditorInvoiceItem.CreditorInvoiceItemID);
                             if (creditorInvoiceItem_existed == null)
                             {
-                                if (!creditorInvoiceItem.Deleted == true)
+                                if (!creditorInvoiceItem.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = creditorInvoiceItem.CreditorInvoiceItemID, isNew = true };
@@ -730,7 +708,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = creditorInvoiceItem.CreditorInvoiceItemID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (creditorInvoiceItem.Deleted == true)
+                                if (creditorInvoiceItem.Deleted)
                                 {
                                     command.CommandText = "delete Creditor2 where fqID=@fqID";
                                 }
@@ -752,10 +730,8 @@ namespace TelbeTia
         public void insertCreditorPayment(List<ImportExportService.CreditorPayment> creditorpayments)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelCreditorPayments = new List<ImportExportService.CreditorPayment>();
-            panelCreditorPayments = GetCreditorPaymentNewID();
-            var panelCreditorInvoices = new List<ImportExportService.CreditorInvoice>();
-            panelCreditorInvoices = GetCreditorInvoiceNewID();
+            var panelCreditorPayments = GetCreditorPaymentNewID();
+            var panelCreditorInvoices = GetCreditorInvoiceNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -771,15 +747,15 @@ namespace TelbeTia
                             // A null invoice number becomes an empty string. That yields an empty
                             // INVNO and no matching creditor row, so CREDITOR_ID and VENDOR_ID go
                             // in as NULL.
-                            var invno = creditorPayment.InvoiceNo == null ? "" : "FQ" + creditorPayment.InvoiceNo;
-                            invno = invno.ToString().Substring(0, invno.Length <= 12 ? invno.Length : 12);
-                            command.Parameters.Add(new SqlParameter("@INVNO", invno.ToString().Substring(0, invno.Length <= 12 ? invno.Length : 12)));
+                            var invno = creditorPayment.InvoiceNo == null ? "" : numberPrefix + creditorPayment.InvoiceNo;
+                            invno = invno.Substring(0, invno.Length <= 12 ? invno.Length : 12);
+                            command.Parameters.Add(new SqlParameter("@INVNO", invno));
 
                             command.Parameters.Add(new SqlParameter("@PAID", creditorPayment.Paid == null ? (object)DBNull.Value : creditorPayment.Paid));
                             command.Parameters.Add(new SqlParameter("@PAYDATE", creditorPayment.PayDate == null ? (object)DBNull.Value : creditorPayment.PayDate));
                             command.Parameters.Add(new SqlParameter("@CHEQUE", creditorPayment.Cheque == null ? (object)DBNull.Value : creditorPayment.Cheque));
                             // REF_NO is cut to 10 characters. A null ReferenceNo throws.
-                            command.Parameters.Add(new SqlParameter("@REF_NO", creditorPayment.ReferenceNo.ToString().Substring(0, creditorPayment.ReferenceNo.Length <= 10 ? creditorPayment.ReferenceNo.Length : 10)));
+                            command.Parameters.Add(new SqlParameter("@REF_NO", creditorPayment.ReferenceNo.Substring(0, creditorPayment.ReferenceNo.Length <= 10 ? creditorPayment.ReferenceNo.Length : 10)));
                             // A null withholding amount is stored as 0.
                             command.Parameters.Add(new SqlParameter("@TAX_WH", creditorPayment.TaxWh == null ? 0 : creditorPayment.TaxWh));
                             command.Parameters.Add(new SqlParameter("@FACTORING", creditorPayment.Factoring == null ? (object)DBNull.Value : Convert.ToInt16(creditorPayment.Factoring)));
@@ -798,11 +774,11 @@ namespace TelbeTia
                             // The lookup uses the number already cut to 12 characters, the same
                             // form that insertCreditor stores. A creditor number that was given a
                             // "-A" style suffix will not match here.
-                            var creditorInvoice_listview = panelCreditorInvoices.FirstOrDefault(ci => ci.InvoiceNo == invno);
-                            if (creditorInvoice_listview != null)
+                            var creditorInvoice = panelCreditorInvoices.FirstOrDefault(ci => ci.InvoiceNo == invno);
+                            if (creditorInvoice != null)
                             {
-                                command.Parameters.Add(new SqlParameter("@CREDITOR_ID", creditorInvoice_listview.LG_Creditor_ID));
-                                command.Parameters.Add(new SqlParameter("@VENDOR_ID", creditorInvoice_listview.LG_Vendor_ID));
+                                command.Parameters.Add(new SqlParameter("@CREDITOR_ID", creditorInvoice.LG_Creditor_ID));
+                                command.Parameters.Add(new SqlParameter("@VENDOR_ID", creditorInvoice.LG_Vendor_ID));
                             }
                             else
                             {
@@ -815,7 +791,7 @@ namespace TelbeTia
                             var creditorPayment_existed = panelCreditorPayments.FirstOrDefault(i => i.CreditorPaymentID == creditorPayment.CreditorPaymentID);
                             if (creditorPayment_existed == null)
                             {
-                                if (!creditorPayment.Deleted == true)
+                                if (!creditorPayment.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = creditorPayment.CreditorPaymentID, isNew = true };
@@ -833,7 +809,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = creditorPayment.CreditorPaymentID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (creditorPayment.Deleted == true)
+                                if (creditorPayment.Deleted)
                                 {
                                     command.CommandText = "delete CreditorPayment where fqID=@fqID";
                                 }
@@ -856,8 +832,7 @@ namespace TelbeTia
         public void insertVendor(List<ImportExportService.Vendor> vendors)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelVendors = new List<ImportExportService.Vendor>();
-            panelVendors = GetVendorNewID();
+            var panelVendors = GetVendorNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -890,7 +865,7 @@ namespace TelbeTia
                             var vendor_existed = panelVendors.FirstOrDefault(v => v.Name?.ToLower() == (vendor.Name?.ToLower()));
                             if (vendor_existed == null)
                             {
-                                if (!vendor.Deleted == true)
+                                if (!vendor.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = vendor.VendorID, isNew = true };
@@ -911,11 +886,10 @@ namespace TelbeTia
             _fqLiteDB.SaveExportLog(exportlogs);
         }
 
-        public void insertCustomer(List<ImportExportService.Customer> Customers)
+        public void insertCustomer(List<ImportExportService.Customer> customers)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelCustomers = new List<ImportExportService.Customer>();
-            panelCustomers = GetCustomerNewID();
+            var panelCustomers = GetCustomerNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -924,12 +898,12 @@ namespace TelbeTia
                     using (var transaction = conn.PanelSQLConnection.BeginTransaction())
                     {
                         command.Transaction = transaction;
-                        foreach (var customer in Customers)
+                        foreach (var customer in customers)
                         {
                             command.Parameters.Add(new SqlParameter("@fqID", customer.CustomerID.ToString()));
                             // NAME is cut to 35 characters, and FIRSTNAME is always a single
                             // space. A null FullName throws.
-                            command.Parameters.Add(new SqlParameter("@NAME", customer.FullName.ToString().Substring(0, customer.FullName.Length <= 35 ? customer.FullName.Length : 35)));
+                            command.Parameters.Add(new SqlParameter("@NAME", customer.FullName.Substring(0, customer.FullName.Length <= 35 ? customer.FullName.Length : 35)));
                             command.Parameters.Add(new SqlParameter("@FIRSTNAME", " "));
                             command.Parameters.Add(new SqlParameter("@CUST_ABN", customer.ABN == null ? (object)DBNull.Value : customer.ABN));
                             command.Parameters.Add(new SqlParameter("@Street", customer.Street == null ? (object)DBNull.Value : customer.Street));
@@ -947,7 +921,7 @@ namespace TelbeTia
                             var customer_existed = panelCustomers.FirstOrDefault(c => c.FullName.ToLower() == (customer.FullName.Substring(0, customer.FullName.Length <= 35 ? customer.FullName.Length : 35).ToLower()));
                             if (customer_existed == null)
                             {
-                                if (!customer.Deleted == true)
+                                if (!customer.Deleted)
                                 {
                                     var exportlog = new ExportLog() { AssetID = customer.CustomerID, isNew = true };
                                     exportlogs.Add(exportlog);
@@ -966,8 +940,7 @@ namespace TelbeTia
         public void insertInsurer(List<ImportExportService.Insurer> insurers)
         {
             var fqAccounts = _fqLiteDB.GetAccMapping();
-            var panelInsurers = new List<ImportExportService.Insurer>();
-            panelInsurers = GetInsurerNewID();
+            var panelInsurers = GetInsurerNewID();
             var exportlogs = new List<ExportLog>();
             using (var conn = new LocalDBConnection())
             {
@@ -1014,7 +987,7 @@ namespace TelbeTia
                             var insurer_existed = panelInsurers.FirstOrDefault(v => v.Name == (insurer.Name));
                             if (insurer_existed == null)
                             {
-                                if (!insurer.Deleted == true)
+                                if (!insurer.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = insurer.InsurerID, isNew = true };
@@ -1036,14 +1009,10 @@ namespace TelbeTia
 
         public void insertCreditReturn(List<ImportExportService.CreditReturn> creditReturns)
         {
-            // This local instance shadows the _fqLiteDB field for the rest of the method.
-            var _fqLiteDB = new SqliteWelneTecDatabase();
             var fqAccounts = _fqLiteDB.GetAccMapping();
             var exportlogs = new List<ExportLog>();
-            var panelCreditReturnInvoices = new List<ImportExportService.CreditReturn>();
-            panelCreditReturnInvoices = GetCreditReturnNewID();
-            var panelVendors = new List<ImportExportService.Vendor>();
-            panelVendors = GetVendorNewID();
+            var panelCreditReturnInvoices = GetCreditReturnNewID();
+            var panelVendors = GetVendorNewID();
             using (var conn = new LocalDBConnection())
             {
                 using (var command = conn.PanelSQLConnection.CreateCommand())
@@ -1088,7 +1057,7 @@ namespace TelbeTia
                             var creditReturn_existed = panelCreditReturnInvoices.FirstOrDefault(i => i.CreditReturnID == creditReturn.CreditReturnID);
                             if (creditReturn_existed == null)
                             {
-                                if (!creditReturn.Deleted == true)
+                                if (!creditReturn.Deleted)
                                 {
                                     //Insert
                                     var exportlog = new ExportLog() { AssetID = creditReturn.CreditReturnID, isNew = true };
@@ -1106,7 +1075,7 @@ namespace TelbeTia
                             {
                                 var exportlog = new ExportLog() { AssetID = creditReturn.CreditReturnID, isNew = false };
                                 exportlogs.Add(exportlog);
-                                if (creditReturn.Deleted == true)
+                                if (creditReturn.Deleted)
                                 {
                                     command.CommandText = "delete CRRETURN where fqID=@fqID";
                                 }
@@ -1145,7 +1114,7 @@ namespace TelbeTia
                 using (var command = conn.PanelSQLConnection.CreateCommand())
                 {
                     // Reads every vendor row.
-                    command.CommandText = ("select * from Vendor");
+                    command.CommandText = cmdStr;
                     using (var reader = command.ExecuteReader())
                     {
                         if (reader.HasRows)
@@ -1177,7 +1146,7 @@ namespace TelbeTia
                 string cmdStr = "select * from Customer";
                 using (var command = conn.PanelSQLConnection.CreateCommand())
                 {
-                    command.CommandText = ("select * from Customer");
+                    command.CommandText = cmdStr;
                     using (var reader = command.ExecuteReader())
                     {
                         if (reader.HasRows)
@@ -1208,7 +1177,7 @@ namespace TelbeTia
                 string cmdStr = "select * from Insurer";
                 using (var command = conn.PanelSQLConnection.CreateCommand())
                 {
-                    command.CommandText = ("select * from Insurer");
+                    command.CommandText = cmdStr;
                     using (var reader = command.ExecuteReader())
                     {
                         if (reader.HasRows)
@@ -1489,7 +1458,7 @@ namespace TelbeTia
         #region Get Panel InvoicePayment
         public List<ImportExportService.InvoicePayment> GetInvoicePaymentNewID()
         {
-            var panelInvoiceItems = new List<ImportExportService.InvoicePayment>();
+            var panelInvoicePayments = new List<ImportExportService.InvoicePayment>();
             using (var conn = new LocalDBConnection())
             {
                 string cmdStr = "select fqID from debtorPayment where fqID is not null";
@@ -1502,17 +1471,17 @@ namespace TelbeTia
                         {
                             while (reader.Read())
                             {
-                                var invoiceItem = new ImportExportService.InvoicePayment
+                                var invoicePayment = new ImportExportService.InvoicePayment
                                 {
                                     InvoicePaymentID = Guid.Parse(reader["fqID"].ToString()),
                                 };
-                                panelInvoiceItems.Add(invoiceItem);
+                                panelInvoicePayments.Add(invoicePayment);
                             }
                         }
                     }
                 }
             }
-            return panelInvoiceItems;
+            return panelInvoicePayments;
         }
         #endregion
 
@@ -1521,7 +1490,7 @@ namespace TelbeTia
         /// </summary>
         public List<ImportExportService.GLAccount> GetOldAccount()
         {
-            var oldFQAccounts = new List<ImportExportService.GLAccount>();
+            var oldAccounts = new List<ImportExportService.GLAccount>();
             using (var conn = new LocalDBConnection())
             {
                 using (var command = conn.PanelSQLConnection.CreateCommand())
@@ -1533,18 +1502,18 @@ namespace TelbeTia
                         {
                             while (reader.Read())
                             {
-                                var fqAccount = new ImportExportService.GLAccount()
+                                var oldAccount = new ImportExportService.GLAccount()
                                 {
                                     OldName = reader["NAME"].ToString(),
                                     OldAccount = reader["ACCOUNT"].ToString(),
                                 };
-                                oldFQAccounts.Add(fqAccount);
+                                oldAccounts.Add(oldAccount);
                             }
                         }
                     }
                 }
             }
-            return oldFQAccounts;
+            return oldAccounts;
         }
         /// <summary>
         /// With no payment rows, MAX returns NULL and the result is 0.
@@ -1620,19 +1589,15 @@ namespace TelbeTia
         public void AddColumn(string tableName, string columnName)
         {
             // Every added column is varchar(40).
-            string cmdStr = ("ALTER TABLE " + tableName + " ADD " + columnName + " varchar(40)");
+            string cmdStr = "ALTER TABLE " + tableName + " ADD " + columnName + " varchar(40)";
             using (LocalDBConnection localDb = new LocalDBConnection())
             using (SqlCommand cmd = new SqlCommand(cmdStr, localDb.PanelSQLConnection))
             {
-                var count = 0;
                 try
                 {
-                    count = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                 }
                 catch
-                {
-                }
-                finally
                 {
                 }
             }
