@@ -1,8 +1,6 @@
 using System;
-using System.Windows;
 using System.Data.SqlClient;
 using WelneTec.Logger;
-using TelbeTia.HelperClass;
 
 namespace TelbeTia
 {
@@ -24,7 +22,7 @@ namespace TelbeTia
         string _OleDBConnectionString;
         string _SQLConnectionString;
         System.Data.OleDb.OleDbConnection _PanelOleDbConnection;
-        System.Data.SqlClient.SqlConnection _PanelSQLConnection;
+        SqlConnection _PanelSQLConnection;
 
         public LocalDBConnection()
         {
@@ -84,7 +82,7 @@ namespace TelbeTia
             // MultipleActiveResultSets allows several readers to stay open at once on this single
             // shared SqlConnection.
             _SQLConnectionString = "Data Source=" + ServerName + @"\" + InstanceName + ";Database=" + DatabaseName + ";User ID=sa;Password=" + SAPwd + ";MultipleActiveResultSets = True;";
-            _PanelSQLConnection = new System.Data.SqlClient.SqlConnection(_SQLConnectionString);
+            _PanelSQLConnection = new SqlConnection(_SQLConnectionString);
             try
             {
                 _PanelSQLConnection.Open();
@@ -98,17 +96,17 @@ namespace TelbeTia
 
         /// <summary>
         /// Same as the default constructor, but reads the key from the registry path without
-        /// Wow6432Node. When ConnectionKey is given, it is added as a subkey under frmSplash.
+        /// Wow6432Node. When connectionKey is given, it is added as a subkey under frmSplash.
         /// The key is opened read-only and is never created.
         /// </summary>
-        public LocalDBConnection(string ConnectionKey)
+        public LocalDBConnection(string connectionKey)
         {
             Logger flogger = new Logger();
             flogger.FileLocation = System.IO.Directory.GetCurrentDirectory();
             flogger.FileName = "Welnetec.Database.log";
             Microsoft.Win32.RegistryKey key = null;
-            if (ConnectionKey != null)
-                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Panel32\frmSplash\" + ConnectionKey);
+            if (connectionKey != null)
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Panel32\frmSplash\" + connectionKey);
             else
                 key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Panel32\frmSplash");
 
@@ -149,7 +147,7 @@ namespace TelbeTia
             _PanelOleDbConnection.Open();
 
             _SQLConnectionString = "Data Source=" + ServerName + @"\" + InstanceName + ";Database=" + DatabaseName + ";User ID=sa;Password=" + SAPwd + ";MultipleActiveResultSets = True;";
-            _PanelSQLConnection = new System.Data.SqlClient.SqlConnection(_SQLConnectionString);
+            _PanelSQLConnection = new SqlConnection(_SQLConnectionString);
             try
             {
                 _PanelSQLConnection.Open();
